@@ -56,7 +56,7 @@ namespace ReadingExcelODS.Helpers
                     }
                     FirstRow = false;
                     // Row 1 is the header, so both counts drop one to get the fraction done.
-                    progressBar.Report((double)((double)(dt.Rows.Count - 1) / (double)(wb.Worksheet(1).RowCount() - 1)));
+                    progressBar.Report((double)((double)(dt.Rows.Count - 1) / (double)(wb.Worksheet(1).RowsUsed().Count() - 1)));
                     Thread.Sleep(20);
                 }
                 progressBar.Dispose();

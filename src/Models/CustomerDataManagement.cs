@@ -25,6 +25,18 @@ namespace ReadingExcelODS.Models
 
 
         /// <summary>
+        /// The where text is added to the SQL as-is, so it must be a valid SQL condition. Each row
+        /// carries its identification in CI; CIs, CAs and CA are not loaded.
+        /// </summary>
+        public static List<CustomerDataManagement> All(string where = "")
+        {
+            using var conn = new SqlConnection(Helpers.Utils.GetDSN("dft3"));
+            return conn.Query<CustomerDataManagement, CICDM, CustomerDataManagement>("SELECT c.*, i.* FROM CustomerDataManagement c " +
+                $"LEFT JOIN CustomerIdentifications i ON i.CustomerSourceUniqueId=c.CustomerSourceUniqueId {(!string.IsNullOrEmpty(where) ? " WHERE " + where : "")}",
+                (c, i) => { c.CI = i; return c; }).AsList();
+        }
+
+        /// <summary>
         /// Returns true only when exactly one row matches; COUNT always yields one row, so TOP 1
         /// does not limit it, and two or more matching rows make this return false.
         /// </summary>

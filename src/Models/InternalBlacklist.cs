@@ -88,7 +88,6 @@ namespace ReadingExcelODS.Models
         public static void SaveCSV(string filePath)
         {
 
-            // CustomerDataManagement.All is called here, but no All member appears on that class.
             var DMs = CustomerDataManagement.All(where: "CustomerType='PERSONAL'");
             using TextWriter stx = new StreamWriter(filePath);
             using var csvST = new CsvWriter(stx, CultureInfo.InvariantCulture);
