@@ -13,7 +13,7 @@ namespace ReadingExcelODS.Tests
 {
     public class ExcelAndKeyTests
     {
-        static string Capture(Action action)
+        internal static string Capture(Action action)
         {
             var old = Console.Out;
             var sw = new StringWriter();
@@ -22,7 +22,7 @@ namespace ReadingExcelODS.Tests
             return sw.ToString();
         }
 
-        static string Workbook(string[] header, params string[][] rows)
+        internal static string Workbook(string[] header, params string[][] rows)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             using var wb = new XLWorkbook();

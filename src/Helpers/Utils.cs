@@ -15,11 +15,12 @@ namespace ReadingExcelODS.Helpers
     internal class Utils
     {
         /// <summary>
-        /// All connections share one server and login, and only the catalog changes.
+        /// All connections share one server and login, and only the catalog changes. The server is
+        /// taken from the ODS_SERVER environment variable where it is set.
         /// </summary>
         public static string GetDSN(string db)
         {
-            return $"Data Source=203.0.113.34,4134;Initial Catalog={db};Persist Security Info=True;User ID=sa;Password=<password>";
+            return $"Data Source={Environment.GetEnvironmentVariable("ODS_SERVER") ?? "203.0.113.34,4134"};Initial Catalog={db};Persist Security Info=True;User ID=sa;Password=<password>";
         }
 
         /// <summary>
@@ -230,7 +231,7 @@ namespace ReadingExcelODS.Helpers
             }
             // The column order in dt must match temp_migration_ori, because bulk copy maps by
             // position when no mappings are set.
-            bulkCopy("Data Source=203.0.113.34,4134;Initial Catalog=ods;Persist Security Info=True;User ID=sa;Password=<password>", "temp_migration_ori", dt);
+            bulkCopy(GetDSN("ods"), "temp_migration_ori", dt);
         }
 
         public static void bulkCopy(string conSQL, string tableName, DataTable dataTable)
