@@ -1,5 +1,6 @@
 // Stand-in for System.Data.SqlClient.SqlBulkCopy: row-by-row inserts into a SQLite table.
 using Microsoft.Data.Sqlite;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace System.Data.SqlClient
@@ -25,7 +26,7 @@ namespace System.Data.SqlClient
         {
             using var transaction = connection.BeginTransaction();
             using var insert = new SqliteCommand($"SELECT name FROM pragma_table_info('{DestinationTableName}')", connection, transaction);
-            var columns = new System.Collections.Generic.List<string>();
+            var columns = new List<string>();
             using (var reader = insert.ExecuteReader())
             {
                 while (reader.Read())

@@ -9,6 +9,8 @@ namespace System.Data.SqlClient
     /// </summary>
     public class SqlCommand : SqliteCommand
     {
+        static readonly Regex Top = new Regex(@"\bTOP\s+(\d+)\s+", RegexOptions.IgnoreCase);
+
         public SqlCommand()
         {
         }
@@ -44,8 +46,7 @@ namespace System.Data.SqlClient
             }
             sql = Regex.Replace(sql, @"CONVERT\(\s*VARCHAR\s*(?:\(\s*(?:\d+|MAX)\s*\))?\s*,", "CONVERT(", RegexOptions.IgnoreCase);
             sql = sql.Replace(" + ", " || ");
-            for (var top = Regex.Match(sql, @"\bTOP\s+(\d+)\s+", RegexOptions.IgnoreCase); top.Success;
-                top = Regex.Match(sql, @"\bTOP\s+(\d+)\s+", RegexOptions.IgnoreCase))
+            for (var top = Top.Match(sql); top.Success; top = Top.Match(sql))
             {
                 sql = sql.Remove(top.Index, top.Length);
                 sql = sql.Insert(EndOfSelect(sql, top.Index), $" LIMIT {top.Groups[1].Value} ");
