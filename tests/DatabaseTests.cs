@@ -43,7 +43,7 @@ namespace ReadingExcelODS.Tests
             Utils.ReadExcelBulkCopy(path);
             var row = (System.Collections.Generic.IDictionary<string, object>)db.QuerySingle("SELECT * FROM temp_migration_ori");
             Assert.Equal(new object[] { 7L, "M7", "NEW", "KTP", "PERSONAL", "3171", "SITI", "TITLE", "NAME", "1985-03-07", "F", "IDENTITY", "JL MAWAR" }, row.Values);
-            Assert.Throws<NullReferenceException>(() => Utils.ReadExcelBulkCopy("no-such-file.xlsx"));
+            Assert.Contains("Data Not Found", ExcelAndKeyTests.Capture(() => Utils.ReadExcelBulkCopy("no-such-file.xlsx")));
         }
 
         [Fact]
@@ -58,10 +58,11 @@ namespace ReadingExcelODS.Tests
         [Fact]
         public void CsuidStoresEachStagingCustomersKey()
         {
-            using var db = Fresh(Staging + "(1, 'PERORANGAN', 'N', 'SITI AMINAH', '3172', '1985-03-07', 'F', 'JL MAWAR', '01', '02', 'GAMBIR', 'GAMBIR', 'JAKARTA', 'DKI', '10110', 'INDONESIA', '021', '0812')");
-            string key = Utils.CreateMD5("SITI AMINAH03/07/1985");
-            Assert.Equal($"1|SITI AMINAH|{key}", Run("csuid").Trim());
-            Assert.Equal(key, db.ExecuteScalar<string>("SELECT CSUID FROM vw_CUSTOMER_DATA_MANAGEMENT"));
+            const string siti = "'PERORANGAN', 'N', 'SITI AMINAH', '3172', '{0}-03-07', 'F', 'JL MAWAR', '01', '02', 'GAMBIR', 'GAMBIR', 'JAKARTA', 'DKI', '10110', 'INDONESIA', '021', '0812')";
+            using var db = Fresh(Staging + $"(1, {string.Format(siti, 1925)}, (2, {string.Format(siti, 2025)}");
+            var keys = new[] { Utils.CreateMD5("SITI AMINAH03/07/1925"), Utils.CreateMD5("SITI AMINAH03/07/2025") };
+            Assert.Equal(new[] { $"1|SITI AMINAH|{keys[0]}", $"2|SITI AMINAH|{keys[1]}" }, Run("csuid").Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries).Order());
+            Assert.Equal(keys, db.Query<string>("SELECT CSUID FROM vw_CUSTOMER_DATA_MANAGEMENT ORDER BY CUST_BK"));
         }
 
         [Fact]
@@ -164,8 +165,8 @@ namespace ReadingExcelODS.Tests
             File.Delete(csv);
             Assert.Equal(3, lines.Length);
             int Column(string name) => Array.IndexOf(lines[0], name);
-            Assert.Equal(new[] { ("SITI AMINAH", "07-03-1985", "3171", "INDIVIDUAL", "NEW"), ("BUDI", "", "3172", "INDIVIDUAL", "NEW") },
-                lines.Skip(1).Select(l => (l[Column("WholeName")], l[Column("DateOfBirth")], l[Column("IdentificationNumber")], l[Column("PersonCategory")], l[Column("FlagCSV")])));
+            Assert.Equal(new[] { ("P1", "SITI AMINAH", "07-03-1985", "3171", "INDIVIDUAL", "NEW"), ("P2", "BUDI", "", "3172", "INDIVIDUAL", "NEW") },
+                lines.Skip(1).Select(l => (l[Column("CustomerSourceUniqueID")], l[Column("WholeName")], l[Column("DateOfBirth")], l[Column("IdentificationNumber")], l[Column("PersonCategory")], l[Column("FlagCSV")])));
         }
 
         [Fact]

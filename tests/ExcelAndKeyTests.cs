@@ -38,10 +38,10 @@ namespace ReadingExcelODS.Tests
         [Fact]
         public void ReadSavesEveryDataRow()
         {
-            var path = Workbook(Columns, Columns.Select(c => "A" + c).ToArray(), Columns.Select(c => "B" + c).ToArray());
+            var path = Workbook(Columns, Columns.Select(c => "A" + c).ToArray(), Columns.Select(c => c == "FullName" ? "" : "B" + c).ToArray());
             string output = Capture(() => Utils.ReadExcel(path));
             Assert.Equal(2, output.Split("Save Bulk Customer Done").Length - 1);
-            Assert.Contains("Proccess > Get BFullName", output);
+            Assert.Contains("Proccess > Get B" + Columns.Last(), output);
         }
 
         [Fact]

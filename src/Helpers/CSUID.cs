@@ -185,9 +185,9 @@ namespace ReadingExcelODS.Helpers
             tokenize_key = $"{ViewCD.FullName}{addons}";
             foreach (var l in Titles)
             {
-                string s1 = WebUtility.UrlEncode(@"/\/");
-                // Spaces become \s, dots become optional, and slashes become the URL-encoded text
-                // of "/\/". Matching ignores case, so "Mr" and "MR" act the same.
+                string s1 = @"\/";
+                // Spaces become \s, dots become optional, and slashes are escaped. Matching ignores
+                // case, so "Mr" and "MR" act the same.
                 string pattern = @"\b" + l.Replace(" ", @"\s").Replace(".", $@"\.?").Replace("/", s1) + @"\b[!?,]?";
                 Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);
                 ori_titile = regex.Replace(ori_titile, "");

@@ -30,7 +30,7 @@ namespace ReadingExcelODS.Helpers
         public static void ReadExcel(string path, string pass = "")
         {
             string filepath = path;
-            var wb = System.IO.File.Exists(filepath) ? new XLWorkbook(filepath) : null;
+            using var wb = System.IO.File.Exists(filepath) ? new XLWorkbook(filepath) : null;
             DataTable dt = new DataTable();
             bool FirstRow = true;
             ProgressBar progressBar = new ProgressBar();
@@ -39,7 +39,7 @@ namespace ReadingExcelODS.Helpers
                 foreach (var item in wb.Worksheet(1).Rows())
                 {
                     DataRow row = dt.NewRow();
-                    for (int i = 0; i < item.Cells().Count(); i++)
+                    for (int i = 0; i < (item.LastCellUsed()?.Address.ColumnNumber ?? 0); i++)
                     {
                         Console.WriteLine("Proccess > Get " + item.Cell(i + 1).Value.ToString());
                         // Header cells become columns; the continue skips the assignment below for
@@ -127,7 +127,17 @@ namespace ReadingExcelODS.Helpers
 
             objConn.Open();
 
-            SqlDataReader myReader = objCmd.ExecuteReader(CommandBehavior.CloseConnection);
+            SqlDataReader myReader;
+            try
+            {
+                myReader = objCmd.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                objCmd.Dispose();
+                objConn.Dispose();
+                throw;
+            }
 
             return myReader; // Here you need to close the reader object outside this function:-  objReader.Close()
 
@@ -155,12 +165,12 @@ namespace ReadingExcelODS.Helpers
         }
 
         /// <summary>
-        /// A missing file leaves wb null, and the loop then throws. Row 1 is skipped as the header;
-        /// columns 8 and 9 are not read.
+        /// A missing file prints "Data Not Found" and nothing is loaded. Row 1 is skipped as the
+        /// header; columns 8 and 9 are not read.
         /// </summary>
         public static void ReadExcelBulkCopy(string filePath)
         {
-            var wb = System.IO.File.Exists(filePath) ? new XLWorkbook(filePath) : null;
+            using var wb = System.IO.File.Exists(filePath) ? new XLWorkbook(filePath) : null;
             DataTable dt = new DataTable();
 
             dt.Columns.AddRange(
@@ -182,6 +192,11 @@ namespace ReadingExcelODS.Helpers
                 }
                 );
 
+            if (wb == null)
+            {
+                Console.WriteLine("Data Not Found");
+                return;
+            }
             int CUST_BK;
             string MDM_ID;
             string PartyIDFlag;
@@ -249,8 +264,7 @@ namespace ReadingExcelODS.Helpers
         }
 
         /// <summary>
-        /// ASCII encoding turns every non-ASCII character into '?', so names that differ only in
-        /// such characters hash the same. The loop pads to 32 characters, though MD5 hex is always
+        /// The input is hashed as UTF-8. The loop pads to 32 characters, though MD5 hex is always
         /// 32 already.
         /// </summary>
         public static string CreateMD5(string input)
@@ -258,7 +272,7 @@ namespace ReadingExcelODS.Helpers
             // Use input string to calculate MD5 hash
             using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
             {
-                byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+                byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
                 byte[] hashBytes = md5.ComputeHash(inputBytes);
 
                 string OriginalHash = BitConverter.ToString(hashBytes).ToLower().Replace("-", "");

@@ -104,7 +104,7 @@ namespace ReadingExcelODS.Models
                 $",uvw.[JENIS KELAMIN] " +
                 $",uvw.ALAMAT " +
                 $",CONVERT(VARCHAR(32), HashBytes('MD5', (uvw.NAMA + CONVERT(VARCHAR(MAX),uvw.[TANGGAL LAHIR],112))),2)                                         AS [CUST UNIQUE KEY V2]  " +
-                $@"FROM (select CUST_BK,NAMA,[NOMOR KTP],CONVERT(VARCHAR, [TANGGAL LAHIR],1) as [TANGGAL LAHIR],[JENIS KELAMIN],CONCAT('ALAMAT : ',REPLACE(REPLACE(ALAMAT,CHAR(10), ''),CHAR(13), '.. '),' RT/RW : ',RT,'/',RW,' KELURAHAN : ',KELURAHAN,' KECAMATAN : ', KECAMATAN,' KOTA : ',KOTA,' PROVINSI : ', PROVINSI, ' KODEPOS : ', KODEPOS
+                $@"FROM (select CUST_BK,NAMA,[NOMOR KTP],CONVERT(VARCHAR, [TANGGAL LAHIR],101) as [TANGGAL LAHIR],[JENIS KELAMIN],CONCAT('ALAMAT : ',REPLACE(REPLACE(ALAMAT,CHAR(10), ''),CHAR(13), '.. '),' RT/RW : ',RT,'/',RW,' KELURAHAN : ',KELURAHAN,' KECAMATAN : ', KECAMATAN,' KOTA : ',KOTA,' PROVINSI : ', PROVINSI, ' KODEPOS : ', KODEPOS
                 , ' NEGARA : ', NEGARA, ' TELP : ', [NO TELEPON RUMAH],' HP : ',[NO TELEPON SELULER])  AS [ALAMAT] from vw_CUSTOMER_DATA_MANAGEMENT
                 WHERE PartyType_CD='PERORANGAN' AND DEL_IND='N')uvw GROUP BY CONVERT(VARCHAR(32), HashBytes('MD5', (uvw.NAMA + CONVERT(VARCHAR(MAX),uvw.[TANGGAL LAHIR],112))),2)         ,uvw.NAMA " +
                 $",uvw.[NOMOR KTP] " +

@@ -95,6 +95,7 @@ namespace ReadingExcelODS.Models
             // throws.
             csvST.WriteRecords(DMs.Select((x, i) => new InternalBlacklist
             {
+                CustomerSourceUniqueID = x.CustomerSourceUniqueId, //(Not null)
                 EntityListID = "", //(Null allowed)
                 BlackListID = "", //(Null allowed)
                 OrgUnitCode = "100111100101", //(Null allowed)

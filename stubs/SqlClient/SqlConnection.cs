@@ -37,14 +37,14 @@ namespace System.Data.SqlClient
         }
 
         /// <summary>
-        /// Style 2 gives bytes as upper-case hex, style 1 a date as MM/dd/yy; any other style
+        /// Style 2 gives bytes as upper-case hex, style 101 a date as MM/dd/yyyy; any other style
         /// returns the value unchanged.
         /// </summary>
         static object Convert(object value, long style) => value switch
         {
             null or DBNull => null,
             byte[] bytes when style == 2 => System.Convert.ToHexString(bytes),
-            string date when style == 1 => DateTime.Parse(date, Globalization.CultureInfo.InvariantCulture).ToString("MM/dd/yy", Globalization.CultureInfo.InvariantCulture),
+            string date when style == 101 => DateTime.Parse(date, Globalization.CultureInfo.InvariantCulture).ToString("MM/dd/yyyy", Globalization.CultureInfo.InvariantCulture),
             _ => value
         };
 
