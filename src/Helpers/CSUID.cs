@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Net;
 using System.Text.RegularExpressions;
 
 namespace ReadingExcelODS.Helpers

@@ -171,6 +171,11 @@ namespace ReadingExcelODS.Helpers
         public static void ReadExcelBulkCopy(string filePath)
         {
             using var wb = System.IO.File.Exists(filePath) ? new XLWorkbook(filePath) : null;
+            if (wb == null)
+            {
+                Console.WriteLine("Data Not Found");
+                return;
+            }
             DataTable dt = new DataTable();
 
             dt.Columns.AddRange(
@@ -192,11 +197,6 @@ namespace ReadingExcelODS.Helpers
                 }
                 );
 
-            if (wb == null)
-            {
-                Console.WriteLine("Data Not Found");
-                return;
-            }
             int CUST_BK;
             string MDM_ID;
             string PartyIDFlag;
