@@ -105,7 +105,6 @@ namespace ReadingExcelODS.Helpers
             var ViewCD = (Models.CustomerDataModel)jsonData;
             string ori_titile = ViewCD.FullName;
             string ori_key = ViewCD.FullName;
-            string tokenize_title = "";
             string tokenize_key = "";
             string addons = "";
             List<string> legalKeys = new List<string>
@@ -184,10 +183,9 @@ namespace ReadingExcelODS.Helpers
             tokenize_key = $"{ViewCD.FullName}{addons}";
             foreach (var l in Titles)
             {
-                string s1 = @"\/";
                 // Spaces become \s, dots become optional, and slashes are escaped. Matching ignores
                 // case, so "Mr" and "MR" act the same.
-                string pattern = @"\b" + l.Replace(" ", @"\s").Replace(".", $@"\.?").Replace("/", s1) + @"\b[!?,]?";
+                string pattern = @"\b" + l.Replace(" ", @"\s").Replace(".", @"\.?").Replace("/", @"\/") + @"\b[!?,]?";
                 Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);
                 ori_titile = regex.Replace(ori_titile, "");
             }

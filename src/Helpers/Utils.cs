@@ -29,8 +29,7 @@ namespace ReadingExcelODS.Helpers
         /// </summary>
         public static void ReadExcel(string path, string pass = "")
         {
-            string filepath = path;
-            using var wb = System.IO.File.Exists(filepath) ? new XLWorkbook(filepath) : null;
+            using var wb = System.IO.File.Exists(path) ? new XLWorkbook(path) : null;
             DataTable dt = new DataTable();
             bool FirstRow = true;
             ProgressBar progressBar = new ProgressBar();
@@ -57,11 +56,10 @@ namespace ReadingExcelODS.Helpers
                     }
                     FirstRow = false;
                     // Row 1 is the header, so both counts drop one to get the fraction done.
-                    progressBar.Report((double)((double)(dt.Rows.Count - 1) / (double)(wb.Worksheet(1).RowsUsed().Count() - 1)));
+                    progressBar.Report((double)(dt.Rows.Count - 1) / (wb.Worksheet(1).RowsUsed().Count() - 1));
                     Thread.Sleep(20);
                 }
                 progressBar.Dispose();
-                progressBar = null;
                 Console.WriteLine("Save to ODS");
                 SaveExcel(dt);
             }
@@ -99,8 +97,7 @@ namespace ReadingExcelODS.Helpers
                 var p = new DynamicParameters();
 
                 {
-                    Type type = new Models.Vw_Customer_DM().GetType();
-                    PropertyInfo[] properties = type.GetProperties();
+                    PropertyInfo[] properties = typeof(Models.Vw_Customer_DM).GetProperties();
                     foreach (var r in properties)
                     {
                         p.Add(r.Name, row[r.Name]);

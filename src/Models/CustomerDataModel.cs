@@ -154,8 +154,8 @@ namespace ReadingExcelODS.Models
             {
                 // The customer must be written before its identification, which uses the same key.
                 // The address in CA is built but is not written here.
-                bool b = CustomerDataManagement.UpdateDB(item);
-                bool a = CustomerDataManagement.UpdateDB(item.CustomerSourceUniqueId, item.CI);
+                CustomerDataManagement.UpdateDB(item);
+                CustomerDataManagement.UpdateDB(item.CustomerSourceUniqueId, item.CI);
             }
         }
 

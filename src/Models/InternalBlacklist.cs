@@ -93,7 +93,7 @@ namespace ReadingExcelODS.Models
             using var csvST = new CsvWriter(stx, CultureInfo.InvariantCulture);
             // x.CI is dereferenced, so every loaded customer must carry its identification or this
             // throws.
-            csvST.WriteRecords(DMs.Select((x, i) => new InternalBlacklist
+            csvST.WriteRecords(DMs.Select(x => new InternalBlacklist
             {
                 CustomerSourceUniqueID = x.CustomerSourceUniqueId, //(Not null)
                 EntityListID = "", //(Null allowed)
