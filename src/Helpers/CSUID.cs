@@ -19,9 +19,9 @@ namespace ReadingExcelODS.Helpers
         /// The argument must be a CustomerDataModel or the cast throws. The result also returns the
         /// unhashed key, so the hash can be checked by hand.
         /// </summary>
-        public object GenerateCSUID(object jsonData)
+        public object GenerateCSUID(object customerData)
         {
-            var ViewCD = (Models.CustomerDataModel)jsonData;
+            var ViewCD = (Models.CustomerDataModel)customerData;
             string ori_key = ViewCD.FullName;
             string uni_key = "";
             string addons = "";
@@ -100,10 +100,10 @@ namespace ReadingExcelODS.Helpers
         /// The argument must be a CustomerDataModel. CleanTitle receives the name with titles
         /// removed, and CleanName receives the name plus the legal suffix.
         /// </summary>
-        public object CleanName(object jsonData)
+        public object CleanName(object customerData)
         {
-            var ViewCD = (Models.CustomerDataModel)jsonData;
-            string ori_titile = ViewCD.FullName;
+            var ViewCD = (Models.CustomerDataModel)customerData;
+            string ori_title = ViewCD.FullName;
             string ori_key = ViewCD.FullName;
             string tokenize_key = "";
             string addons = "";
@@ -187,9 +187,9 @@ namespace ReadingExcelODS.Helpers
                 // case, so "Mr" and "MR" act the same.
                 string pattern = @"\b" + l.Replace(" ", @"\s").Replace(".", @"\.?").Replace("/", @"\/") + @"\b[!?,]?";
                 Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);
-                ori_titile = regex.Replace(ori_titile, "");
+                ori_title = regex.Replace(ori_title, "");
             }
-            ViewCD.CleanTitle = ori_titile;
+            ViewCD.CleanTitle = ori_title;
             ViewCD.CleanName = tokenize_key;
             Console.WriteLine($"{ViewCD.FullName}|{tokenize_key}");
             using var conn = new SqlConnection(Utils.GetDSN("ods"));

@@ -89,11 +89,11 @@ namespace ReadingExcelODS.Models
         {
 
             var DMs = CustomerDataManagement.All(where: "CustomerType='PERSONAL'");
-            using TextWriter stx = new StreamWriter(filePath);
-            using var csvST = new CsvWriter(stx, CultureInfo.InvariantCulture);
+            using TextWriter writer = new StreamWriter(filePath);
+            using var csv = new CsvWriter(writer, CultureInfo.InvariantCulture);
             // x.CI is dereferenced, so every loaded customer must carry its identification or this
             // throws.
-            csvST.WriteRecords(DMs.Select(x => new InternalBlacklist
+            csv.WriteRecords(DMs.Select(x => new InternalBlacklist
             {
                 CustomerSourceUniqueID = x.CustomerSourceUniqueId, //(Not null)
                 EntityListID = "", //(Null allowed)
