@@ -35,10 +35,12 @@ namespace ReadingExcelODS.Helpers
             ProgressBar progressBar = new ProgressBar();
             if (wb != null)
             {
+                int usedRows = wb.Worksheet(1).RowsUsed().Count();
                 foreach (var item in wb.Worksheet(1).Rows())
                 {
                     DataRow row = dt.NewRow();
-                    for (int i = 0; i < (item.LastCellUsed()?.Address.ColumnNumber ?? 0); i++)
+                    int lastColumn = item.LastCellUsed()?.Address.ColumnNumber ?? 0;
+                    for (int i = 0; i < lastColumn; i++)
                     {
                         Console.WriteLine("Proccess > Get " + item.Cell(i + 1).Value.ToString());
                         // Header cells become columns; the continue skips the assignment below for
@@ -56,7 +58,7 @@ namespace ReadingExcelODS.Helpers
                     }
                     FirstRow = false;
                     // Row 1 is the header, so both counts drop one to get the fraction done.
-                    progressBar.Report((double)(dt.Rows.Count - 1) / (wb.Worksheet(1).RowsUsed().Count() - 1));
+                    progressBar.Report((double)(dt.Rows.Count - 1) / (usedRows - 1));
                     Thread.Sleep(20);
                 }
                 progressBar.Dispose();
